@@ -1,0 +1,4 @@
+using Xunit;
+
+// AUDIT_DATABASE_DIR is process-wide, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
