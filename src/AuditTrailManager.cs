@@ -196,7 +196,8 @@ namespace Brimerel.Xcalibur.Service.Auditing
             // again only after the operation returns, and a call in progress is not interrupted.
             // If Task.Run is cancelled before starting, the await throws instead of returning
             // false.
-            var ct = new System.Threading.CancellationTokenSource(TimeSpan.FromMinutes(1)).Token;
+            using var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromMinutes(1));
+            var ct = cts.Token;
             return await System.Threading.Tasks.Task.Run(() =>
             {
                 var errorMessage = string.Empty;
@@ -222,9 +223,10 @@ namespace Brimerel.Xcalibur.Service.Auditing
                     {
                         return true;
                     }
-                    // Any other code reads the service error text. If that text is empty, the
-                    // method still returns true.
+                    // Any other code reads the service error text, with fixed text when it is empty.
                     auditProvider?.GetLastDatabaseServiceError(ref errorMessage);
+                    if (string.IsNullOrWhiteSpace(errorMessage))
+                        errorMessage = "[AuditTrailManager.LogEventRecordAndCommit] Fail to register app session - unknown error";
                 }
                 catch (Exception ex) { errorMessage = "[AuditTrailManager.LogEventRecordAndCommit] " + ex.Message; }
 
@@ -434,7 +436,8 @@ namespace Brimerel.Xcalibur.Service.Auditing
         {
             // The same one-minute token as the helper. It cancels a task that has not started and
             // turns a late result into a timeout.
-            var ct = new System.Threading.CancellationTokenSource(TimeSpan.FromMinutes(1)).Token;
+            using var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromMinutes(1));
+            var ct = cts.Token;
             return await System.Threading.Tasks.Task.Run(() => ExecuteAuditTrailOperation(auditingProvider, method, isCfr21Part11On, ct), ct);
         }
 

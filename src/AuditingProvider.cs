@@ -387,6 +387,10 @@ namespace Brimerel.Xcalibur.Service.Auditing
 			// become empty strings.
 			var historyRecord = new DBHistoryRecord
 			{
+				DateTime = DateTime.Now,
+				FileName = string.Empty,
+				FilePath = string.Empty,
+				InstanceName = string.Empty,
 				ChangeType = changeType ?? string.Empty,
 				ComputerName = _computerName ?? string.Empty,
 				ItemChanged = itemChanged ?? string.Empty,

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 using Microsoft.Extensions.Logging;
 
@@ -58,7 +59,7 @@ namespace Brimerel.Xcalibur.Service.Auditing
             // The commit is started whatever the add returned, because ContinueWith runs after
             // success, false or fault alike.
             _auditTrailManager.LogHistoryRecords(historyRecords)
-                .ContinueWith((_) => _auditTrailManager.CommitHistoryRecords())
+                .ContinueWith((_) => _auditTrailManager.CommitHistoryRecords()).Unwrap()
                 .FireAndForget(
                 ex => _logger?.LogError(ex, ErrorMessageContainer.ErrorMessageDictionary[200]),
                 false,

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -112,6 +111,14 @@ namespace Brimerel.Xcalibur.Service.Auditing.Tests
             Assert.Equal("method.meth", row.GetProperty("FileName").GetString());
             Assert.Equal("/data/methods", row.GetProperty("FilePath").GetString());
             Assert.Equal("Study1", row.GetProperty("DataSetName").GetString());
+
+            var auditingProvider = Container.Resolve<IAuditingProvider>();
+            Assert.Equal(0, auditingProvider.AddHistoryRecords("1", "2", "Volume", "Edit", null, null, null, null, null, null, null));
+            Assert.Equal(0, auditingProvider.CommitHistory(string.Empty, string.Empty));
+            var listed = Rows("history.jsonl")[1];
+            Assert.NotEqual(default, listed.GetProperty("DateTime").GetDateTime());
+            Assert.Equal(string.Empty, listed.GetProperty("FileName").GetString());
+            Assert.Equal(string.Empty, listed.GetProperty("InstanceName").GetString());
         }
 
         [Fact]
@@ -171,12 +178,20 @@ namespace Brimerel.Xcalibur.Service.Auditing.Tests
         }
 
         [Fact]
-        public async Task SimpleAuditManager_EachMethodLandsItsRows()
+        public void SimpleAuditManager_EachMethodLandsItsRows()
         {
             StartManager();
             var simpleAuditManager = (SimpleAuditManager)Container.Resolve<ISimpleAuditManager>();
             var completed = new CountdownEvent(5);
-            simpleAuditManager.AuditMethodCompleted += (sender, method) => completed.Signal();
+            var historyRowsAtCompletion = -1;
+            simpleAuditManager.AuditMethodCompleted += (sender, method) =>
+            {
+                if (method == "LogHistoryRecords")
+                {
+                    historyRowsAtCompletion = Rows("history.jsonl").Count;
+                }
+                completed.Signal();
+            };
 
             simpleAuditManager.LogEventRecord("Method saved");
             simpleAuditManager.LogEventRecords(new List<Tuple<string, string, string>> { Tuple.Create("Sample 1", "", "") });
@@ -185,11 +200,7 @@ namespace Brimerel.Xcalibur.Service.Auditing.Tests
             simpleAuditManager.LogSystemEvent("Service started");
 
             Assert.True(completed.Wait(TimeSpan.FromSeconds(30)));
-            var stopwatch = Stopwatch.StartNew();
-            while (Rows("history.jsonl").Count == 0 && stopwatch.Elapsed < TimeSpan.FromSeconds(10))
-            {
-                await Task.Delay(20);
-            }
+            Assert.Equal(1, historyRowsAtCompletion);
             Assert.Equal(3, Rows("events.jsonl").Count);
             Assert.Single(Rows("filetracking.jsonl"));
             Assert.Equal("Volume", Assert.Single(Rows("history.jsonl")).GetProperty("ItemChanged").GetString());
