@@ -476,7 +476,7 @@ namespace Brimerel.Xcalibur.Service.Auditing
 
         private HistoryRecord CreateDefaultHistoryRecord()
         {
-            var hr = new HistoryRecord
+            return new HistoryRecord
             {
                 OldValue = string.Empty,
                 NewValue = string.Empty,
@@ -485,7 +485,6 @@ namespace Brimerel.Xcalibur.Service.Auditing
                 OldRow = string.Empty,
                 NewRow = string.Empty,
             };
-            return hr;
         }
 
         /// <summary>

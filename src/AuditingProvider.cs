@@ -80,21 +80,18 @@ namespace Brimerel.Xcalibur.Service.Auditing
 
 			// add dummy argument to build correct parameter array for C++.
 			tList.Add(null);
-			// Passed by ref, so the call may replace this list; slot 0 is read from whatever it
-			// holds afterwards.
-			var tArgs = tList;
 
 			long size = 0;
 			int returnValue = -1;
 
 			if (_cfrUtility != null)
-				returnValue = _cfrUtility.GetDBDataSetNames(ref size, ref tArgs);
+				returnValue = _cfrUtility.GetDBDataSetNames(ref size, ref tList);
 
 			// The array comes back in slot 0 of the list passed by ref; when _cfrUtility is null
 			// the placeholder null stays there, so names is returned empty with -1.
-			if (tArgs[0] != null)
+			if (tList[0] != null)
 			{
-				foreach (var datasetName in (string[])tArgs[0])
+				foreach (var datasetName in (string[])tList[0])
 				{
 					names.Add(datasetName);
 				}
@@ -349,7 +346,7 @@ namespace Brimerel.Xcalibur.Service.Auditing
 		/// <returns>DBHistoryRecord</returns>
 		private DBHistoryRecord CreateDefaultDbHistoryRecord()
 		{
-			var dbHistoryRecord = new DBHistoryRecord()
+			return new DBHistoryRecord()
 			{
 				DateTime = DateTime.Now,
 				ComputerName = _computerName,
@@ -372,8 +369,6 @@ namespace Brimerel.Xcalibur.Service.Auditing
 				UserData4 = string.Empty,
 				UserData5 = string.Empty,
 			};
-
-			return dbHistoryRecord;
 		}
 
 		/// <summary>
