@@ -425,9 +425,9 @@ namespace Brimerel.Xcalibur.Service.Auditing
                 if (_auditingProvider != null & software21Cfr11)
                     retVal = _auditingProvider.RegisterAppSession();
             }
-            catch (Exception gex)
+            catch (Exception ex)
             {
-                _logger?.LogError("[AuditTrailManager.RegisterAppSession] " + gex.ToMessageAndCompleteStacktrace());
+                _logger?.LogError("[AuditTrailManager.RegisterAppSession] " + ex.ToMessageAndCompleteStacktrace());
             }
             return retVal;
         }

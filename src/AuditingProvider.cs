@@ -76,22 +76,22 @@ namespace Brimerel.Xcalibur.Service.Auditing
 		{
 			names = new List<string>();
 
-			var tList = new BrimerelXcaliburList();
+			var arguments = new BrimerelXcaliburList();
 
 			// add dummy argument to build correct parameter array for C++.
-			tList.Add(null);
+			arguments.Add(null);
 
 			long size = 0;
 			int returnValue = -1;
 
 			if (_cfrUtility != null)
-				returnValue = _cfrUtility.GetDBDataSetNames(ref size, ref tList);
+				returnValue = _cfrUtility.GetDBDataSetNames(ref size, ref arguments);
 
 			// The array comes back in slot 0 of the list passed by ref; when _cfrUtility is null
 			// the placeholder null stays there, so names is returned empty with -1.
-			if (tList[0] != null)
+			if (arguments[0] != null)
 			{
-				foreach (var datasetName in (string[])tList[0])
+				foreach (var datasetName in (string[])arguments[0])
 				{
 					names.Add(datasetName);
 				}
@@ -117,10 +117,10 @@ namespace Brimerel.Xcalibur.Service.Auditing
 		/// <returns></returns>
 		public int GetLastDatabaseServiceError(ref string errorMessage)
 		{
-			int errorMessageValue = -1;
+			int returnValue = -1;
 			if (_cfrUtility != null)
 			{
-				errorMessageValue = _cfrUtility.GetLastDBServiceError(ref errorMessage);
+				returnValue = _cfrUtility.GetLastDBServiceError(ref errorMessage);
 			}
 			else
 			{
@@ -128,7 +128,7 @@ namespace Brimerel.Xcalibur.Service.Auditing
 				// returned with -1.
 				errorMessage = "Not able to connect to Auditing service";
 			}
-			return errorMessageValue;
+			return returnValue;
 		}
 
 		/// <summary>
